@@ -204,8 +204,7 @@ namespace FirmadorFacturae
                 parametre = parametres[i];
                 // Each argument has the form name=value. Only the value part is trimmed, so the
                 // name must appear without spaces. An argument with no '=' makes valors[1] throw.
-                // Text after a second '=' is dropped.
-                valors = parametre.Split('=');
+                valors = parametre.Split(new char[] { '=' }, 2);
 
                 for (int j=1;j<valors.Length;j++)
                 {
