@@ -203,8 +203,12 @@ namespace FirmadorFacturae
             {
                 parametre = parametres[i];
                 // Each argument has the form name=value. Only the value part is trimmed, so the
-                // name must appear without spaces. An argument with no '=' makes valors[1] throw.
+                // name must appear without spaces. An argument with no '=' counts as an unknown name.
                 valors = parametre.Split(new char[] { '=' }, 2);
+                if (valors.Length < 2)
+                {
+                    return ResultatCarrega.ParametreDesconegut;
+                }
 
                 for (int j=1;j<valors.Length;j++)
                 {
@@ -347,12 +351,14 @@ namespace FirmadorFacturae
         /// </summary>
         public string SeleccionaCertificat()
         {
-            FormEscullCertificat dialeg = new FormEscullCertificat();
-            dialeg.TextInformatiu = MissatgeSeleccioCertificat;
-
-            if ((dialeg.ShowDialog()==DialogResult.OK)&&(dialeg.SelectedThumbprint!=""))
+            using (FormEscullCertificat dialeg = new FormEscullCertificat())
             {
-                return dialeg.SelectedThumbprint;
+                dialeg.TextInformatiu = MissatgeSeleccioCertificat;
+
+                if ((dialeg.ShowDialog()==DialogResult.OK)&&(dialeg.SelectedThumbprint!=""))
+                {
+                    return dialeg.SelectedThumbprint;
+                }
             }
 
             return "";
