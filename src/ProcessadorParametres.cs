@@ -42,7 +42,7 @@ namespace FirmadorFacturae
         private string clauExecucio="";
         private string textSeleccioCertificat = "Seleccione un certificado de la lista";
         private string textIntroducioClau = "Introduzca la clave de su certificado";
-        private string testProcesSuperior = "";
+        private string textProcesSuperior = "";
         private string textProcesInferior = "";
         private string textFinalCorrecte = "";
         private string textFinalError = "";
@@ -105,8 +105,8 @@ namespace FirmadorFacturae
 
         public string MissatgeSuperior
         {
-            set { testProcesSuperior = value; }
-            get { return testProcesSuperior; }
+            set { textProcesSuperior = value; }
+            get { return textProcesSuperior; }
         }
 
         public string MissatgeInferior
@@ -272,7 +272,7 @@ namespace FirmadorFacturae
                         break;
 
                     case "msgsup":
-                        testProcesSuperior = valors[1];
+                        textProcesSuperior = valors[1];
                         break;
 
                     case "msginf":
