@@ -132,7 +132,7 @@ namespace FirmadorFacturae
         {
             // Only an uppercase or lowercase "S" counts as true; any other value, including "Y",
             // "1" or an empty string, gives false.
-            return (((value == "S")) || ((value == "s")));
+            return (value == "S") || (value == "s");
         }
 
         public int Executa()
